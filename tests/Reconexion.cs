@@ -5,30 +5,19 @@ using Xunit;
 
 using KAcPuetrBD;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace KAcPuetrBD.Tests
 {
     /// <summary>
     /// Llamadas con el servidor reiniciado desde la anterior: la sesion del canal viejo ya no existe.
     /// </summary>
-    public class Reconexion : IDisposable
+    public class Reconexion : ConServidor
     {
-        const int Puerto = 18524;
-        ServiceHost host = AppServer.Servidor.Abrir(Puerto);
-        KAcPuetr kac;
         object nada = null;
 
         public Reconexion()
         {
-            kac = ServidorAbierto.Conectado(Puerto);
-            host.Abort();
+            CerrarServidor();
             host = AppServer.Servidor.Abrir(Puerto);
-        }
-
-        public void Dispose()
-        {
-            host.Abort();
         }
 
         [Fact]

@@ -7,50 +7,52 @@ using Xunit;
 
 using KAcPuetrBD;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace KAcPuetrBD.Tests
 {
     /// <summary>
-    /// Servidor de aplicaciones de stubs/AppServer abierto en este proceso durante las pruebas.
+    /// Servidor de aplicaciones de stubs/AppServer abierto en este proceso para cada prueba, y un
+    /// KAcPuetr conectado a el con la sesion de ADMIN iniciada. Es uno nuevo por prueba porque, bajo
+    /// Mono, una escucha que ya respondio un fault puede dejar de atender conexiones nuevas.
     /// </summary>
-    public class ServidorAbierto : IDisposable
+    public abstract class ConServidor : IDisposable
     {
-        public const int Puerto = 18523;
-        public ServiceHost Host = AppServer.Servidor.Abrir(Puerto);
+        protected const int Puerto = 18523;
+        protected ServiceHost host = AppServer.Servidor.Abrir(Puerto);
+        protected KAcPuetr kac = Conectado();
 
-        public void Dispose()
-        {
-            Host.Abort();
-        }
-
-        /// <summary>
-        /// Un KAcPuetr conectado al puerto dado y con la sesion de ADMIN iniciada.
-        /// </summary>
-        public static KAcPuetr Conectado(int puerto)
+        protected static KAcPuetr Conectado()
         {
             KAcPuetr kac = new KAcPuetr();
-            kac.Set_Appserver("localhost:" + puerto, "KAcPuetrWCF");
+            kac.Set_Appserver("localhost:" + Puerto, "KAcPuetrWCF");
             object datos;
             string error;
             Assert.Equal(0, kac.ProgramLogin(new object[] { "ADMIN", "clave123" }, out datos, out error));
             return kac;
+        }
+
+        /// <summary>
+        /// Cierra el servidor sin esperar a las sesiones abiertas. Abort no sirve bajo Mono: su
+        /// escucha puede seguir aceptando conexiones con el puerto ya cerrado y tumbar el proceso.
+        /// </summary>
+        protected void CerrarServidor()
+        {
+            host.Close(TimeSpan.FromMilliseconds(100));
+        }
+
+        public void Dispose()
+        {
+            CerrarServidor();
         }
     }
 
     /// <summary>
     /// Una prueba por trabajo de KAcPuetr, como lo usa un cliente COM.
     /// </summary>
-    public class Trabajos : IClassFixture<ServidorAbierto>, IDisposable
+    public class Trabajos : ConServidor
     {
-        KAcPuetr kac = ServidorAbierto.Conectado(ServidorAbierto.Puerto);
         object nada = null;
-
-        /// <summary>
-        /// Cierra la sesion: el servidor atiende a pocas sesiones a la vez.
-        /// </summary>
-        public void Dispose()
-        {
-            kac.Dispose();
-        }
 
         DataTable Filas(object xml)
         {
@@ -62,9 +64,8 @@ namespace KAcPuetrBD.Tests
         [Fact]
         public void ConectaEIngresa()
         {
-            kac.Dispose();
             kac = new KAcPuetr();
-            kac.Set_Appserver("localhost:" + ServidorAbierto.Puerto, "KAcPuetrWCF");
+            kac.Set_Appserver("localhost:" + Puerto, "KAcPuetrWCF");
             object datos;
             string error;
             Assert.Equal(0, kac.ProgramLogin(new object[] { "PEREZ", "perez01" }, out datos, out error));
@@ -77,9 +78,8 @@ namespace KAcPuetrBD.Tests
         [Fact]
         public void LlamadaSinIngresoEsCOMException()
         {
-            kac.Dispose();
             kac = new KAcPuetr();
-            kac.Set_Appserver("localhost:" + ServidorAbierto.Puerto, "KAcPuetrWCF");
+            kac.Set_Appserver("localhost:" + Puerto, "KAcPuetrWCF");
             Assert.Equal("Sesion no iniciada", Assert.Throws<COMException>(() => kac.AS_GetProviderNames()).Message);
         }
 
