@@ -160,12 +160,12 @@ namespace KAcPuetrBD.Tests
             Assert.Equal(2, filas);
             Assert.Equal("PROGRAMAS", t.TableName);
             Assert.Equal("NOM001", t.Rows[0]["CODIGO"]);
-            Assert.Equal("", parametros);
 
             parametros = "PER010";
             t = Filas(kac.AS_GetRecords("PROGRAMAS", -1, out filas, 0, "SELECT RUTA FROM PROGRAMAS WHERE CODIGO = ?", ref parametros, ref nada));
             Assert.Equal(@"C:\Kactus\Personal\per010.exe", t.Rows[0]["RUTA"]);
             Assert.Equal(1, filas);
+            Assert.Equal("", parametros);
 
             kac.AS_GetRecords("PROGRAMAS", 1, out filas, 0, "", ref parametros, ref nada);
             Assert.Equal(1, filas);
