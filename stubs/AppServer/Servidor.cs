@@ -95,6 +95,14 @@ namespace AppServer
             }
         }
 
+        /// <summary>
+        /// Nombres de las columnas de la tabla de un proveedor, en orden.
+        /// </summary>
+        static string[] Columnas(string proveedor)
+        {
+            return Leer(proveedor, "SELECT * FROM " + proveedor + " LIMIT 0").Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
+        }
+
         static string Xml(DataTable t)
         {
             StringWriter texto = new StringWriter();
@@ -233,8 +241,7 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Sesion();
-            string primera = Leer(ProviderName, "SELECT * FROM " + ProviderName + " LIMIT 0").Columns[0].ColumnName;
-            return Xml(Leer(ProviderName, "SELECT * FROM " + ProviderName + " WHERE " + primera + " = ?", Row));
+            return Xml(Leer(ProviderName, "SELECT * FROM " + ProviderName + " WHERE " + Columnas(ProviderName)[0] + " = ?", Row));
         }
 
         public object AS_GetProviderNames()
@@ -247,8 +254,7 @@ namespace AppServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Sesion();
-            DataTable t = Leer(ProviderName, "SELECT * FROM " + ProviderName + " LIMIT 0");
-            return string.Join(",", t.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            return string.Join(",", Columnas(ProviderName));
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
