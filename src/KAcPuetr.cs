@@ -65,7 +65,7 @@ namespace KAcPuetrBD
             int flag = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // Only a return value of 1 counts as a failed login. A communication or timeout error
             // during this login makes ProgramLogin return 0, which is treated as success, and the
-            // caller then retries on the new channel anyway.
+            // caller then retries on the new channel anyway, or reports the timeout.
             if(flag == 1)
                 throw new COMException(g_Txterror);
             
@@ -73,13 +73,16 @@ namespace KAcPuetrBD
 
         /// <summary>
         /// Saves the two values so a reconnect can reuse them, then opens a new channel through
-        /// ServiceWrapper. The previous channel is not closed here.
+        /// ServiceWrapper. The previous channel is aborted once the new one is open, since it may
+        /// already be faulted and Close would throw.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
             KactusDiscovery.ServiceWrapper<IAppServerWcf> sr = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = sr.Channel;
         }
 		
@@ -89,10 +92,10 @@ namespace KAcPuetrBD
 		}
 
         /// <summary>
-        /// A second call is made only after CommunicationException or TimeoutException. That call
-        /// runs outside any try block, so if it fails as well, the raw WCF exception reaches the
-        /// COM client without being wrapped. After a reconnect the updates may be applied twice if
-        /// the first call reached the server.
+        /// A second call is made only after CommunicationException. That call runs outside any try
+        /// block, so if it fails as well, the raw WCF exception reaches the COM client without being
+        /// wrapped. After a TimeoutException the first call may have reached the server, so it
+        /// reconnects but does not send the updates again, and reports an expired session.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -118,12 +121,10 @@ namespace KAcPuetrBD
                 ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return ret == null ? DBNull.Value : ret;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object ret;
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? DBNull.Value : ret;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -536,8 +537,9 @@ namespace KAcPuetrBD
 
 
         /// <summary>
-        /// Reconnects and retries once on a communication error or timeout. The retry is not
-        /// protected, and the statement may run twice on the server.
+        /// Reconnects and retries once on a communication error; the retry is not protected. On a
+        /// timeout the statement may already have run on the server, so it reconnects without
+        /// running it again and reports an expired session.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -562,14 +564,10 @@ namespace KAcPuetrBD
                 pDataOUT = outobj;
                 return iret;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object[] objIN = (object[])pDataIN;
-                object[] outobj;
-                int iret = com.EjecutarSQL(objIN, out outobj, out pStError);
-                pDataOUT = outobj;
-                return iret;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -578,8 +576,7 @@ namespace KAcPuetrBD
         }
 
         /// <summary>
-        /// A faulted channel cannot be closed, because Close throws, so it is aborted instead. Only
-        /// the current channel is released here, not the ones replaced by earlier reconnects.
+        /// A faulted channel cannot be closed, because Close throws, so it is aborted instead.
         /// </summary>
         public void Dispose()
         {
