@@ -12,7 +12,7 @@ namespace KAcPuetrBD
         /// This must be the first call on a new object. It sets up the connection that every other
         /// method uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         /// <summary>
         /// A return of 1 means the login failed. A transport failure returns 0 and puts its message

@@ -41,8 +41,8 @@ namespace KAcPuetrBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         /// <summary>
         /// constructor por defecto cuando se crea un objeto KAcPuetr
@@ -58,7 +58,7 @@ namespace KAcPuetrBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
 
             // ProgramLogin stores g_data_in again, so reconnecting does not change the saved login
             // data.
@@ -76,11 +76,11 @@ namespace KAcPuetrBD
         /// ServiceWrapper. The previous channel is aborted once the new one is open, since it may
         /// already be faulted and Close would throw.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            KactusDiscovery.ServiceWrapper<IAppServerWcf> sr = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB);
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
+            KactusDiscovery.ServiceWrapper<IAppServerWcf> sr = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(pStServidor, pStServicio);
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = sr.Channel;

@@ -11,13 +11,13 @@ namespace KactusDiscovery
         private T channel;
 
         /// <summary>
-        /// valueA es el servidor y su puerto (por ejemplo localhost:8523), valueB el nombre del
+        /// servidor es el equipo y su puerto (por ejemplo localhost:8523), servicio el nombre del
         /// servicio (por ejemplo KAcPuetrWCF).
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress direccion = new EndpointAddress("net.tcp://" + valueA + "/" + valueB);
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + servidor + "/" + servicio);
             channel = new ChannelFactory<T>(binding, direccion).CreateChannel();
         }
 
