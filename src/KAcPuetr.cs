@@ -488,8 +488,7 @@ namespace KAcPuetrBD
             try
             {
                 object[] objIN = (object[])pDataIN;
-                int iret = com.GenerarRMT(objIN);
-                return iret;
+                return com.GenerarRMT(objIN);
             }
             catch (FaultException b)
             {
